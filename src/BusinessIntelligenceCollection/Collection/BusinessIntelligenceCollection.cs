@@ -1,7 +1,12 @@
+using System;
 using System.Collections.Concurrent;
+using System.IO;
 using Microsoft.Data.Sqlite;
 using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
+using BridaNix.Collection.Recorder;
+
+[assembly: InternalsVisibleTo("BusinessIntelligenceCollection.Tests")]
 
 namespace BusinessIntelligenceCollection.Collection
 {
@@ -113,6 +118,27 @@ namespace BusinessIntelligenceCollection.Collection
         ASUSIME_MAIN = 90000,
     }
     /// <summary>
+    /// User action of an event; callers pass its number, as (BI_BEHAVIOR)1.
+    /// </summary>
+    public enum BI_BEHAVIOR
+    {
+    }
+    /// <summary>
+    /// Page an action is executed from; callers pass its number, as (BI_PAGES)1.
+    /// </summary>
+    public enum BI_PAGES
+    {
+    }
+    /// <summary>
+    /// Result of recording an event.
+    /// </summary>
+    public enum BIErrorCode
+    {
+        Success = 0,
+        FileIoError = 1,
+        Uninit = 2,
+    }
+    /// <summary>
     /// Numbering starts at 1, so a zero value matches no configuration field.
     /// </summary>
     public enum ConfigType
@@ -161,5 +187,63 @@ namespace BusinessIntelligenceCollection.Collection
 
         General_ID = 98,
         DebugRecoder = 99,
+    }
+
+    /// <summary>
+    /// The event recorder of one TrackingManagerID, storing to BI.bidb in its own folder
+    /// </summary>
+    public sealed class BITrackingManager : RecorderStrategyV2
+    {
+        /// <summary>
+        /// Records to LocalApplicationData\BI\{id}; set IOStaff to record elsewhere
+        /// </summary>
+        /// <param name="id">Tracking manager id</param>
+        internal BITrackingManager(TrackingManagerID id)
+            : base(new RecorderIOStaff(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BI", id.ToString())))
+        {
+        }
+    }
+
+    /// <summary>
+    /// Keeps one BITrackingManager per TrackingManagerID, made on first ask
+    /// </summary>
+    internal sealed class RecordDispatcher
+    {
+        private readonly ConcurrentDictionary<TrackingManagerID, BITrackingManager> _managers = new ConcurrentDictionary<TrackingManagerID, BITrackingManager>();
+
+        /// <summary>
+        /// Get the BITrackingManager of the id
+        /// </summary>
+        /// <param name="id">Tracking manager id</param>
+        /// <returns>BITrackingManager object</returns>
+        internal BITrackingManager GetInstance(TrackingManagerID id)
+        {
+            return _managers.GetOrAdd(id, key => new BITrackingManager(key));
+        }
+
+        /// <summary>
+        /// Get the BITrackingManager of the id, the same one GetInstance gives
+        /// </summary>
+        /// <param name="id">Tracking manager id</param>
+        /// <returns>BITrackingManager object</returns>
+        internal BITrackingManager GetTrackingManager(TrackingManagerID id)
+        {
+            return GetInstance(id);
+        }
+    }
+
+    /// <summary>
+    /// Utility helper
+    /// </summary>
+    internal sealed class BIUtilityHelper
+    {
+        /// <summary>
+        /// Create a new GUID string ("D" format)
+        /// </summary>
+        /// <returns>GUID string</returns>
+        internal string BIGuidGenerator()
+        {
+            return Guid.NewGuid().ToString("D");
+        }
     }
 }

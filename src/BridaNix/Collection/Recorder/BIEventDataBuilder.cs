@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using BusinessIntelligenceCollection;
 using BusinessIntelligenceCollection.Collection;
+using ProxyImpl = BusinessIntelligenceCollection.ProxyImpl;
 
 namespace BridaNix.Collection.Recorder
 {

@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using BusinessIntelligenceCollection;
 using BusinessIntelligenceCollection.Collection;
+using ProxyImpl = BusinessIntelligenceCollection.ProxyImpl;
 
 // For BI V1 support
 namespace BridaNix.Collection.Recorder

@@ -6,6 +6,7 @@ using Microsoft.Data.Sqlite;
 using Dapper;
 using BusinessIntelligenceCollection;
 using BusinessIntelligenceCollection.Collection;
+using ProxyImpl = BusinessIntelligenceCollection.ProxyImpl;
 
 namespace BridaNix.Collection.Recorder
 {

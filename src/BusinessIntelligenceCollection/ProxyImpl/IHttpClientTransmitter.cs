@@ -1,0 +1,9 @@
+namespace BusinessIntelligenceCollection.ProxyImpl
+{
+    /// <summary>
+    /// The HTTP transmitter contract.
+    /// </summary>
+    internal interface IHttpClientTransmitter
+    {
+    }
+}
