@@ -28,8 +28,8 @@ namespace BridaNix.Collection.ControlConfig
         private static string _sn = string.Empty;
 
         /// <summary>
-        /// Null until ResetConfig or a successful load; UpdateConfig and FilterBlacklist read
-        /// members of it before any null test.
+        /// Null until ResetConfig, a successful load or a first UpdateConfig with a server
+        /// config; FilterBlacklist reads members of it before any null test.
         /// </summary>
         private static ControlConfigField _controlConfig;
         /// <summary>
@@ -67,8 +67,9 @@ namespace BridaNix.Collection.ControlConfig
         }
 
         /// <summary>
-        /// Merges a server response into the current config and sets the save flag; any exception,
-        /// including one from a null config, is swallowed and leaves the state as it was reached.
+        /// Merges a server response into the current config and sets the save flag; a null config
+        /// takes a versioned server config, and any exception is swallowed and leaves the state
+        /// as it was reached.
         /// </summary>
         public static void UpdateConfig(ControlCodeDto dto)
         {
@@ -78,7 +79,7 @@ namespace BridaNix.Collection.ControlConfig
                 DateTime lastUpdateTime;
                 // A ConfigTime that fails to parse counts as stale, so the next save will write
                 // the file.
-                if (DateTime.TryParse(_controlConfig.ConfigTime, out lastUpdateTime))
+                if (DateTime.TryParse(_controlConfig?.ConfigTime, out lastUpdateTime))
                 {
                     if (DateTime.UtcNow > lastUpdateTime + TimeSpan.FromMinutes(_overUpdateMins))
                     {
@@ -295,7 +296,7 @@ namespace BridaNix.Collection.ControlConfig
                 return true;
 
             DateTime lastUpdateTime;
-            if (DateTime.TryParse(_controlConfig.ConfigTime, out lastUpdateTime))
+            if (DateTime.TryParse(_controlConfig?.ConfigTime, out lastUpdateTime))
             {
                 // ConfigTime is written from UtcNow and TryParse reads it back as an unspecified
                 // kind, so this comparison works within UTC.
