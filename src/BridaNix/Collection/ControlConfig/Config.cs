@@ -221,9 +221,9 @@ namespace BridaNix.Collection.ControlConfig
         public static bool FilterBlacklist(int subjectNo)
         {
             var blacklist = _controlConfig.Blacklisted.Subjects;
-            foreach (var allowSubjectNo in blacklist)
+            foreach (var blackSubjectNo in blacklist)
             {
-                if (subjectNo == allowSubjectNo)
+                if (subjectNo == blackSubjectNo)
                 {
                     return false;
                 }
