@@ -210,14 +210,13 @@ namespace BridaNix.Collection.Recorder
                 Random rnd = new Random(Guid.NewGuid().GetHashCode());
                 // Ticks plus a random suffix from 0 to 9998 keeps names distinct when two events
                 // land in the same tick; a clash is unlikely but not ruled out.
-                string timestamp = $"{DateTime.UtcNow.Ticks}";
-                string tt = $"{timestamp}_{rnd.Next(0, 9999)}{RCD}";
+                string fileName = $"{DateTime.UtcNow.Ticks}_{rnd.Next(0, 9999)}{RCD}";
 
                 try
                 {
                     // The file is written as .rcd first and renamed to .abi only once complete, so
                     // the uploader never picks up a half-written file.
-                    string fileFullPath = string.Format("{0}\\{1}", this.IOStaff.Location, tt);
+                    string fileFullPath = string.Format("{0}\\{1}", this.IOStaff.Location, fileName);
                     using (FileStream fs = new FileStream(fileFullPath, FileMode.Append))
                     {
                         // Empty input returns Success but leaves an empty .rcd on disk, because
