@@ -313,18 +313,18 @@ CREATE TABLE IF NOT EXISTS BIData (
                     // as they are.
                     if (events.Count() > 0)
                     {
-                        BIEventData rd = events[0];
+                        BIEventData latestEvent = events[0];
                         TimeSpan combinePeriod = TimeSpan.FromMinutes(10);  // Timespan accuracy -- Minutes
                         // Repeats closer than ten minutes add their counts into that row, e.g. 3
                         // then 2 within five minutes become one row with Count 5.
-                        if (data.ClientTime - rd.ClientTime < combinePeriod)
+                        if (data.ClientTime - latestEvent.ClientTime < combinePeriod)
                         {
                             // combine
                             connection.Execute("UPDATE BIData SET Count = @Count WHERE GUID = @GUID",
                                 new
                                 {
-                                    Count = rd.Count + data.Count,
-                                    GUID = rd.GUID,
+                                    Count = latestEvent.Count + data.Count,
+                                    GUID = latestEvent.GUID,
                                 });
                             // A merged event keeps the first row's GUID, time and Hash; the new
                             // event's values are dropped.
